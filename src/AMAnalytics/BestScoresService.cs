@@ -1,0 +1,7 @@
+namespace AMAnalytics
+{
+	/// <summary>
+	/// Handler for events that carry no arguments.
+	/// </summary>
+	public delegate void EmptyEventHandler();
+}
