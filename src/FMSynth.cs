@@ -297,9 +297,8 @@ public class FMSynth : MonoBehaviour
         if (!recOutput) return;
 
         // Recordings shorter than MIN_REC_TIME are refused without stopping, so capture keeps
-        // running. The buffer holds two floats per frame, so the check passes after about half a
-        // second of stereo audio.
-        if (buffer.Count < outputRate * MIN_REC_TIME) return;
+        // running. The buffer holds two floats per frame.
+        if (buffer.Count < 2 * outputRate * MIN_REC_TIME) return;
         
         recOutput = false;
         // The frame count is half the interleaved sample count, e.g. 96000 floats at 48000 Hz

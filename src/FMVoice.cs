@@ -210,6 +210,9 @@ public class FMVoice {
     public float OscFunc(float x, int t = 0)
     {
         value = x;
+        // The argument may be negative after adding modSum; the formulas below need [0, 2π).
+        while (value < 0f)
+            value += 2 * Mathf.PI;
         switch (t)
         {
             default:
@@ -217,8 +220,6 @@ public class FMVoice {
                 value = Mathf.Sin(x);
                 break;
             case 1:     // triangle
-                // The argument may be negative after adding modSum. Only values at or above 2π are
-                // wrapped here.
                 while (value >= 2 * Mathf.PI)
                     value -= 2 * Mathf.PI;
                 value = -1f + value / Mathf.PI;
