@@ -123,10 +123,7 @@ public class Scene
                     Input.keyDown = KeyCode.None;
                     break;
                 case "run":
-                    float peak = 0f;
-                    foreach (float s in Run(Number(w[1])))
-                        peak = Math.Max(peak, Math.Abs(s));
-                    extra = string.Format(CultureInfo.InvariantCulture, " | peak {0:0.000}", peak);
+                    extra = string.Format(CultureInfo.InvariantCulture, " | peak {0:0.000}", Peak(Run(Number(w[1]))));
                     break;
                 default:
                     throw new FormatException();
@@ -223,6 +220,14 @@ public class Scene
             output.AddRange(data);
         }
         return left;
+    }
+
+    public static float Peak(float[] samples)
+    {
+        float peak = 0f;
+        foreach (float s in samples)
+            peak = Math.Max(peak, Math.Abs(s));
+        return peak;
     }
 
     /// <summary>The loudspeaker: 16-bit stereo PCM.</summary>

@@ -98,13 +98,13 @@ public class UISlider : MonoBehaviour
 }
 
 /// <summary>
-/// Scales its object between from and to. There are no frames here, so a play ends at once:
-/// PlayReverse sets the scale back to from, then runs onFinished.
+/// Scales its object. There are no frames here, so a play ends at once: PlayReverse sets the
+/// scale back to from, then runs onFinished.
 /// </summary>
 public class TweenScale : MonoBehaviour
 {
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
-	public Vector3 from, to = new Vector3 { x = 1, y = 1, z = 1 }, value;
+	public Vector3 from, value;
 
 	public void PlayReverse()
 	{

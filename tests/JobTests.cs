@@ -19,7 +19,7 @@ public class JobTests
         Assert.InRange(Sound.Frequency(scene.Run(1f)), 438f, 442f);
         Do("release 0 9");
         scene.Run(0.5f);
-        Assert.Equal(0f, Sound.Peak(scene.Run(0.1f)));
+        Assert.Equal(0f, Scene.Peak(scene.Run(0.1f)));
     }
 
     [Fact]
@@ -31,7 +31,7 @@ public class JobTests
         for (int key = 0; key < 6; key++)
             Do("release 1 " + key);
         scene.Run(0.5f);
-        Assert.Equal(0f, Sound.Peak(scene.Run(0.1f)));
+        Assert.Equal(0f, Scene.Peak(scene.Run(0.1f)));
     }
 
     [Fact]
@@ -48,7 +48,7 @@ public class JobTests
         Do("press 0 9", "click btn_octPlus", "click btn_octPlus", "click btn_octPlus");
         Assert.Equal("5", scene.synth.lbl_octave.text);
         scene.Run(0.5f);
-        Assert.Equal(0f, Sound.Peak(scene.Run(0.1f)));
+        Assert.Equal(0f, Scene.Peak(scene.Run(0.1f)));
         for (int i = 0; i < 5; i++)
             Do("click btn_octMinus");
         Assert.Equal("1", scene.synth.lbl_octave.text);
@@ -78,11 +78,11 @@ public class JobTests
     {
         Do("press 0 9", "set ui_filter 1", "set ui_filterFreq 0.02");
         scene.Run(0.5f);
-        float closed = Sound.Peak(scene.Run(0.2f));
+        float closed = Scene.Peak(scene.Run(0.2f));
         Do("set sld_mod 1");
-        Assert.Equal(closed, Sound.Peak(scene.Run(0.2f)), 3);
+        Assert.Equal(closed, Scene.Peak(scene.Run(0.2f)), 3);
         Do("toggle modFilter on", "set sld_mod 0.9");
-        Assert.True(Sound.Peak(scene.Run(0.2f)) > 3f * closed);
+        Assert.True(Scene.Peak(scene.Run(0.2f)) > 3f * closed);
     }
 
     [Fact]
@@ -90,9 +90,9 @@ public class JobTests
     {
         Do("press 0 9");
         scene.Run(1f);
-        Assert.True(Sound.Peak(scene.Run(0.1f)) > 0.1f);
+        Assert.True(Scene.Peak(scene.Run(0.1f)) > 0.1f);
         Do("set ui_volume_envelope[2] 0.02");
-        Assert.True(Sound.Peak(scene.Run(0.1f)) < 0.01f);
+        Assert.True(Scene.Peak(scene.Run(0.1f)) < 0.01f);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -16,14 +15,6 @@ public static class Sound
             if (samples[i - 1] < 0f && samples[i] >= 0f)
                 rising++;
         return rising * (float)Rate / samples.Length;
-    }
-
-    public static float Peak(float[] samples)
-    {
-        float peak = 0f;
-        foreach (float s in samples)
-            peak = Math.Max(peak, Math.Abs(s));
-        return peak;
     }
 }
 
@@ -63,7 +54,7 @@ public class RuleTests
         float[] output = new float[Sound.Rate / 10];
         for (int i = 0; i < output.Length; i++)
             output[i] = filter.Process(Mathf.Sin(2f * Mathf.PI * frequency * i / Sound.Rate));
-        return Sound.Peak(output[(output.Length / 2)..]);
+        return Scene.Peak(output[(output.Length / 2)..]);
     }
 
     [Fact]
