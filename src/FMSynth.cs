@@ -229,12 +229,13 @@ public class FMSynth : MonoBehaviour
             voice.SetFilterCutoff(ui_filterFreq.value + (0.5f - ui_filterFreq.value) * sld_mod.value);
         if (modM2Level)
             voice.SetModLevel(1, ui_modLevel[1].value + (1f - ui_modLevel[1].value) * sld_mod.value);
-        // The voice is marked active only after all its parameters are set.
-        voice.isActive = true;
-        
         // first stage in the envelopes
         voice.mVolumeEnvelope.EnterStage(Envelope.EnvelopeStage.Attack);
         voice.mFMEnvelope.EnterStage(Envelope.EnvelopeStage.Attack);
+        
+        // The voice is marked active only after all its parameters are set and its envelopes have
+        // started, so the audio thread never finds it active with its volume envelope off.
+        voice.isActive = true;
     }
     
     public void OnNoteOff(int noteNumber)
@@ -280,8 +281,11 @@ public class FMSynth : MonoBehaviour
             // assumes a stereo stream whose frame count is at most bufferSize.
             data[i] = data[i + 1] = outData[i / channels] = NextSample();
             if (recOutput) {
-                buffer.Add(data[i]);
-                buffer.Add(data[i + 1]);
+                // StopRecording copies the buffer on the main thread under the same lock.
+                lock (buffer) {
+                    buffer.Add(data[i]);
+                    buffer.Add(data[i + 1]);
+                }
             }
         }
     }
@@ -302,11 +306,15 @@ public class FMSynth : MonoBehaviour
         
         recOutput = false;
         // The frame count is half the interleaved sample count, e.g. 96000 floats at 48000 Hz
-        // gives 48000 frames, one second of stereo.
-        record = AudioClip.Create("recorded", buffer.Count / 2, 2, outputRate, false, false);
-        float[] data = new float[buffer.Count];
-        for (int i = 0; i < buffer.Count; i++)
-            data[i] = buffer[i];
+        // gives 48000 frames, one second of stereo. The lock keeps a frame the audio thread is
+        // still adding from changing the count while it is copied.
+        float[] data;
+        lock (buffer) {
+            record = AudioClip.Create("recorded", buffer.Count / 2, 2, outputRate, false, false);
+            data = new float[buffer.Count];
+            for (int i = 0; i < buffer.Count; i++)
+                data[i] = buffer[i];
+        }
         record.SetData(data, 0);
         
         if (EventDelegate.IsValid(onRecordFinished))

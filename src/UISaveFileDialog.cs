@@ -11,6 +11,7 @@ public class UISaveFileDialog : MonoBehaviour
 	public UIButton mBackgroud;
 	public UILabel mSize;
 	public UILabel mFree;
+	private bool closing;
 
 	// Use this for initialization
 	void Start ()
@@ -55,10 +56,12 @@ public class UISaveFileDialog : MonoBehaviour
 	}
 
 	/// <summary>
-	/// RemoveLastAction pops the back-button action pushed in Start, so each pop-up must close
-	/// exactly once.
+	/// RemoveLastAction pops the back-button action pushed in Start, so a close that comes while
+	/// the pop-up is already closing is ignored.
 	/// </summary>
 	private void OnCancel() {
+		if (closing) return;
+		closing = true;
 		TweenScale t = GetComponent<TweenScale> ();
 		GameObject refGO = this.gameObject;
 		// refGO is captured so the object is destroyed only after the reverse tween finishes.

@@ -9,6 +9,7 @@ public class UITextPopup : MonoBehaviour
 	public UILabel mTextLabel;
 	public UIButton mBody;
 	public UIButton mBackgroud;
+	private bool closing;
 
 	void Start ()
 	{
@@ -33,9 +34,12 @@ public class UITextPopup : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Closing twice would pop another pop-up's back action and stack a second destroy callback.
+	/// Closing twice would pop another pop-up's back action and stack a second destroy callback,
+	/// so a close that comes while the pop-up is already closing is ignored.
 	/// </summary>
 	private void OnCancel() {
+		if (closing) return;
+		closing = true;
 		TweenScale t = GetComponent<TweenScale> ();
 		GameObject refGO = this.gameObject;
 		EventDelegate.Add (t.onFinished, delegate () {

@@ -136,12 +136,18 @@ public class JobTests
     [Fact]
     public void BackKeyClosesOnlyTheNewestPopup()
     {
+        UITextPopup below = scene.OpenMessage("below");
         UISaveFileDialog save = scene.OpenSave(10, 200);
         UITextPopup message = scene.OpenMessage("hello");
         Do("back");
         Assert.False(message.gameObject);
         Assert.True(save.gameObject);
+        // a second close of a closing pop-up leaves the back action of the one below it
+        message.Close();
         Do("back");
         Assert.False(save.gameObject);
+        save.Close();
+        Do("back");
+        Assert.False(below.gameObject);
     }
 }
