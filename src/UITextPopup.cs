@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Message pop-up; tapping the body, the background or pressing back all close it.
