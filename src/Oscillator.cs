@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class Oscillator {
-    private const float mPI = 3.14159265f;
+    private const float mPI = Mathf.PI;
     private const float twoPI = 2f * mPI;
     
     public enum OscillatorMode {Sine, Triangle, Saw, Square};
