@@ -46,7 +46,7 @@ public class UISaveFileDialog : MonoBehaviour
 		if (mFree) {
 			mFree.text = string.Format ("{0:G4} MB", free);
 		}
-		if (free > 0 & size >= free) {
+		if (free > 0 && size >= free) {
 			mSave.state = UIButtonColor.State.Disabled;
 		}
 	}
