@@ -16,10 +16,10 @@ public class Key : MonoBehaviour
         core = GameObject.Find("Camera").GetComponent<FMSynth>();
         // The parent's name is the octave block and the object's name is the semitone, and both
         // must parse as integers or Start throws.
-        int tone = int.Parse(transform.parent.name);
-        int ind = int.Parse(gameObject.name);
+        int octaveBlock = int.Parse(transform.parent.name);
+        int semitone = int.Parse(gameObject.name);
         // For example, parent "1" and key "4" give note 16.
-        noteNumber = 12 * tone + ind;
+        noteNumber = 12 * octaveBlock + semitone;
     }
 
     // tap handling
