@@ -1,8 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job, through the scene as the example builds it.</summary>
-public class JobTests
+/// <summary>What a user does, through the scene as the example builds it.</summary>
+public class SceneTests
 {
     private readonly Scene scene = new Scene();
 
